@@ -450,6 +450,16 @@ namespace CDIntf
 				ClassName = pszClass.ToString();
 			}
 
+			// Mono's X11 driver takes every window it destroys for a control's and throws on this
+			// one, so under Mono the handle is released instead and receives no more messages.
+			public override void DestroyHandle()
+			{
+				if (Type.GetType("Mono.Runtime") != null)
+					ReleaseHandle();
+				else
+					base.DestroyHandle();
+			}
+
 			protected override void WndProc(ref System.Windows.Forms.Message aMessage)
 			{
 				// The base window procedure runs first, so default handling happens before any
