@@ -50,7 +50,7 @@ static str lower(const char* s)
 {
 	str r = s ? s : "";
 	for (char& c : r)
-		c = tolower(c);
+		c = tolower((unsigned char)c);
 	return r;
 }
 
