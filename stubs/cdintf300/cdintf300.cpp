@@ -412,15 +412,6 @@ API int DocOpen(Doc** handle, const char* file, const char* password)
 	return 0;
 }
 
-API int DocClose(Doc* doc)
-{
-	if (!docOf(doc))
-		return fail("The document is not open");
-	docs.erase(doc);
-	delete doc;
-	return 0;
-}
-
 // Runs work on open documents, turning a qpdf or poppler failure into -1 and a last error.
 static int withDocs(Doc* doc, Doc* other, const std::function<int()>& work)
 {
@@ -434,6 +425,16 @@ static int withDocs(Doc* doc, Doc* other, const std::function<int()>& work)
 	{
 		return fail(e.what());
 	}
+}
+
+API int DocClose(Doc* doc)
+{
+	return withDocs(doc, doc, [&]
+	{
+		docs.erase(doc);
+		delete doc;
+		return 0;
+	});
 }
 
 API int DocSave(Doc* doc, const char* file)
