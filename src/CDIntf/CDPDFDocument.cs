@@ -41,8 +41,7 @@ namespace CDIntf
 	}
 
 	/// <summary>
-	/// Holds a single document handle, so opening again replaces it without closing the earlier
-	/// one.
+	/// Holds a single document handle, so opening again closes the earlier one first.
 	/// </summary>
 	public class PDFDocumentControl : System.ComponentModel.Component
 	{
@@ -62,8 +61,17 @@ namespace CDIntf
 			hDoc = IntPtr.Zero;
 		}
 
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && hDoc != IntPtr.Zero)
+				Close();
+			base.Dispose(disposing);
+		}
+
 		public bool Open(string Filename, string Password)
 		{
+			if (hDoc != IntPtr.Zero)
+				Close();
 			// Only negative driver results count as failure; zero and positive values mean
 			// success.
 			if (CDintfDll.DocOpen(ref hDoc, Filename, Password) < 0)
@@ -76,8 +84,8 @@ namespace CDIntf
 		{
 			if (CDintfDll.DocClose(hDoc) < 0)
 				return false;
-			else
-				return true;
+			hDoc = IntPtr.Zero;
+			return true;
 		}
 
 		public bool Save(string Filename)

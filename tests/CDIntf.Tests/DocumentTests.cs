@@ -11,7 +11,11 @@ namespace CDIntf.Tests
 		public void OpenFailsOnMissingFileAndWrongPassword()
 		{
 			Assert.False(Doc.Open(Path.Combine(Dir, "missing.pdf"), null));
-			Assert.True(Doc.Open(Print("plain", "Line", 1), null));
+			string plain = Print("plain", "Line", 1);
+			int files = OpenFiles();
+			Assert.True(Doc.Open(plain, null));
+			Assert.True(Doc.Open(plain, null));
+			Assert.Equal(files + 1, OpenFiles());
 			Assert.True(Doc.Encrypt128("owner", "user", 4));
 			Assert.True(Doc.Linearize());
 			Doc.Optimize(1);
@@ -19,10 +23,22 @@ namespace CDIntf.Tests
 			Assert.True(Doc.Save(saved));
 			Assert.True(Doc.Close());
 			Assert.False(Doc.Save(saved));
+			var other = new PDFDocumentControl();
+			Assert.True(other.Open(saved, "owner"));
+			other.Dispose();
+			Assert.Equal(files, OpenFiles());
 			Assert.False(Doc.Open(saved, null));
 			Assert.False(Doc.Open(saved, "wrong"));
 			Assert.Contains("Line 1", Text(saved, "user"));
 			Assert.Contains("/Linearized", Raw(saved));
+		}
+
+		/// <summary>
+		/// The files this process holds open, the documents' among them.
+		/// </summary>
+		private static int OpenFiles()
+		{
+			return Directory.GetFileSystemEntries("/proc/self/fd").Length;
 		}
 
 		[Fact]
