@@ -422,7 +422,7 @@ namespace CDIntf
 			const int DOCUMENTEVENT_ENDPAGE = 7;
 			const int DOCUMENTEVENT_ENDDOCPRE = 8;
 			const int DOCUMENTEVENT_ENDDOCPOST = 12;
-			const int DOCUMENTEVENT_ENABLEDPRE = +15;
+			const int DOCUMENTEVENT_ENABLEDPRE = 15;
 
 			private CDIntfControl intfCtrl;
 			private uint nEvent;
@@ -467,7 +467,7 @@ namespace CDIntf
 				base.WndProc(ref aMessage);
 				// The message number is assigned at run time by RegisterWindowMessage, so it
 				// cannot be a constant case label.
-				if (aMessage.Msg == (long)nEvent)
+				if (aMessage.Msg == nEvent)
 				{
 					// Messages that arrive after capture has been switched off are dropped here,
 					// even if the window still exists.
@@ -475,10 +475,10 @@ namespace CDIntf
 					{
 						// WParam packs two values: the low 16 bits hold the document event type
 						// and the high bits hold the job id.
-						ushort msgType = (ushort)((aMessage.WParam.ToInt32() ) & 0xFFFF);
+						ushort msgType = (ushort)(aMessage.WParam.ToInt32() & 0xFFFF);
 						// The shift is arithmetic on a signed int, so a job id with bit 31 set
 						// comes out negative.
-						int nJobId = (int)aMessage.WParam.ToInt32() >> 16;
+						int nJobId = aMessage.WParam.ToInt32() >> 16;
 						IntPtr hDC = aMessage.LParam;
 						switch (msgType)
 						{
