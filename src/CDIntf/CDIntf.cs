@@ -172,7 +172,7 @@ namespace CDIntf
 			{
 				// The current option bits are read first, so switching the broadcast bit on or off
 				// keeps every other option unchanged.
-				uint nOptions = (uint)GetPrinterParamInt("options");
+				int nOptions = GetPrinterParamInt("options");
 
 				// Repeated calls with the same value do nothing, so a second window is never
 				// created and a null monitor is never destroyed.
@@ -185,7 +185,7 @@ namespace CDIntf
 					CDintfDll.SendMessagesTo(hintf, eventMonitor.ClassName);
 
 					//Enable the messages
-					SetPrinterParamInt("options", (int)nOptions | (int)BroadcastMessages);
+					SetPrinterParamInt("options", nOptions | (int)BroadcastMessages);
 					fCapture = true;
 					}
 				else 
@@ -194,7 +194,7 @@ namespace CDIntf
 					// The flag is cleared before the driver is told to stop, so messages still in
 					// the queue are ignored by WndProc.
 					fCapture = false;
-					SetPrinterParamInt("options", (int)nOptions & ~((int)BroadcastMessages));
+					SetPrinterParamInt("options", nOptions & ~(int)BroadcastMessages);
 					CDintfDll.SendMessagesTo(hintf, "");
 					eventMonitor.DestroyHandle();
 					eventMonitor = null;
