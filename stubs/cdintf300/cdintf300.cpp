@@ -217,10 +217,15 @@ API int SendMessagesTo(Printer* p, const char* windowClass)
 	return 1;
 }
 
+// The "Options" bit that turns event messages on, and the events: the type goes in the low 16 bits
+// of wParam, the job id above them.
+enum { broadcastMessages = 0x20 };
+enum { startDocPre = 5, startPage = 6, endPage = 7, endDocPre = 8, endDocPost = 12, startDocPost = 13, enabledPre = 15 };
+
 API int CaptureEvents(Printer* p, int capture)
 {
 	int options = GetPrinterParamInt(p, "Options");
-	return SetPrinterParamInt(p, "Options", capture ? options | 0x20 : options & ~0x20);
+	return SetPrinterParamInt(p, "Options", capture ? options | broadcastMessages : options & ~broadcastMessages);
 }
 
 // The print job: a cairo PDF surface of the printer's paper, with its watermark and events.
@@ -240,7 +245,7 @@ static int jobCount;
 static void sendEvent(Job& job, int event)
 {
 	Printer* p = job.printer;
-	if (!(GetPrinterParamInt(p, "Options") & 0x20) || !windows.count(p->window))
+	if (!(GetPrinterParamInt(p, "Options") & broadcastMessages) || !windows.count(p->window))
 		return;
 	static MonoMethod* sendMessage;
 	if (!sendMessage)
@@ -308,11 +313,11 @@ static int printPages(Printer* p, int pages, const std::function<void(Job&, int)
 	}
 	job.cr = cairo_create(job.surface);
 	running = &job;
-	for (int event : { 15, 5, 13 })
+	for (int event : { enabledPre, startDocPre, startDocPost })
 		sendEvent(job, event);
 	for (; job.page < pages; job.page++)
 	{
-		sendEvent(job, 6);
+		sendEvent(job, startPage);
 		if (!p->mark.above)
 			drawWatermark(job);
 		cairo_save(job.cr);
@@ -322,10 +327,10 @@ static int printPages(Printer* p, int pages, const std::function<void(Job&, int)
 		cairo_restore(job.cr);
 		if (p->mark.above)
 			drawWatermark(job);
-		sendEvent(job, 7);
+		sendEvent(job, endPage);
 		cairo_show_page(job.cr);
 	}
-	sendEvent(job, 8);
+	sendEvent(job, endDocPre);
 	cairo_destroy(job.cr);
 	cairo_surface_finish(job.surface);
 	int status = cairo_surface_status(job.surface);
@@ -333,7 +338,7 @@ static int printPages(Printer* p, int pages, const std::function<void(Job&, int)
 	running = nullptr;
 	if (status)
 		return fail("Cannot write " + name, 0);
-	sendEvent(job, 12);
+	sendEvent(job, endDocPost);
 	return 1;
 }
 
